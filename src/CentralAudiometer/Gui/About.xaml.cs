@@ -1,0 +1,7 @@
+namespace ZentralAudiometer.GUI {
+    public partial class About : System.Windows.Window {
+        public About() {
+            this.InitializeComponent();
+        }
+    }
+}
