@@ -82,7 +82,7 @@ namespace ZentralAudiometer.Core
         {
             Auxiliary.logprintLine(_logLevel, "Controller::processUserInput() 000 : " + userInput);
 
-            if (userInput == CentralAudiometerTest.UserInputType.None)
+            if (userInput == CentralAudiometerTest.UserInputType.Unknown)
                 return;
 
             if (m_pTest.isRunning())
