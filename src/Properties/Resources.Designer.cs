@@ -479,6 +479,30 @@ namespace ZentralAudiometer.Properties {
             }
         }
 
+        internal static string S00077 {
+            get {
+                return ResourceManager.GetString("S00077", resourceCulture);
+            }
+        }
+
+        internal static string S00078 {
+            get {
+                return ResourceManager.GetString("S00078", resourceCulture);
+            }
+        }
+
+        internal static string S00079 {
+            get {
+                return ResourceManager.GetString("S00079", resourceCulture);
+            }
+        }
+
+        internal static string S00080 {
+            get {
+                return ResourceManager.GetString("S00080", resourceCulture);
+            }
+        }
+
         internal static string S00082 {
             get {
                 return ResourceManager.GetString("S00082", resourceCulture);

@@ -306,6 +306,11 @@ namespace ZentralAudiometer
             this.txtUsage.Visibility = Visibility.Visible;
             this.txtUsage.Inlines.Clear();
 
+            this.lblActIsiValue.Text = Properties.Resources.S00077;
+            this.lblActIsiNumber.Text = Properties.Resources.S00078;
+            this.lblBestValue.Text = Properties.Resources.S00079;
+            this.lblError.Text = Properties.Resources.S00080;
+
             this.txtPraise.Inlines.Clear();
             if (Controller.IsLowLevelTest && Controller.IsTestRunning)
             {
