@@ -30,7 +30,7 @@ namespace ZentralAudiometer.GUI {
             refresh();
         }
 
-        // Client meldet keine Aenderungen an die Oberflaeche, deshalb Bindung neu setzen
+        // Bindung neu setzen und die Geschlecht-Auswahl dem Klienten anpassen
         private void refresh() {
             DataContext = null;
             DataContext = m_client;

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.ComponentModel;
 using Xunit;
 using ZentralAudiometer.Core;
 
@@ -12,7 +14,7 @@ namespace ZentralAudiometer.Tests
                 Name = "Praxis", Organization = "Org", Street = "Weg 1", ZipCode = "12345", City = "Stadt", Phone = "1", Fax = "2", Mail = "a@b.example",
                 LogoFilename = "logo.png", LogoLeft = 1, LogoWidth = 5, SignatureFilename = "sig.png", SignatureHeight = 3,
                 SalutationAddressMale = "Herrn", SalutationLetterFemale = "Sehr geehrte Frau",
-                AudioOutputDeviceDescription = "device",
+                AudioOutputDeviceDescription = "device", Distributor = "Händler", MailComment = "Kommentar",
             };
         }
 
@@ -28,6 +30,13 @@ namespace ZentralAudiometer.Tests
             Assert.True(settings.EqualSignature(clone));
             Assert.True(settings.EqualSalutation(clone));
             Assert.True(settings.EqualAudioSettings(clone));
+            Assert.Equal("Händler", clone.Distributor);
+            Assert.Equal("Kommentar", clone.MailComment);
+
+            var changed = new List<string>();
+            ((INotifyPropertyChanged)clone).PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            clone.City = "Andere Stadt";
+            Assert.Equal(new[] { "City" }, changed);
         }
 
         [Fact]

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using Xunit;
 using ZentralAudiometer.Core;
 using ZentralAudiometer.Properties;
@@ -33,6 +35,8 @@ namespace ZentralAudiometer.Tests
         public void EmptyAndValid_NeedNameGenderAndBirthday()
         {
             var client = new Client();
+            var changed = new List<string>();
+            ((INotifyPropertyChanged)client).PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
             Assert.True(client.IsEmpty);
             Assert.False(client.IsValid);
 
@@ -41,7 +45,11 @@ namespace ZentralAudiometer.Tests
             Assert.False(client.IsValid);
 
             client.Gender = Client.GenderType.Male;
+            Assert.False(client.IsValid);
+
+            client.Birthday = new DateTime(1980, 5, 17);
             Assert.True(client.IsValid);
+            Assert.Contains("IsValid", changed);
 
             client.Birthday = new DateTime(1900, 1, 1);
             Assert.False(client.IsValid);

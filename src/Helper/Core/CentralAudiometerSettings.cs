@@ -3,7 +3,7 @@ namespace ZentralAudiometer.Core {
     using System.ComponentModel;
     using System.Runtime.CompilerServices;
 
-    public class CentralAudiometerSettings : ICloneable {
+    public class CentralAudiometerSettings : ICloneable, INotifyPropertyChanged {
         private string m_name = "";
         private string m_organization = "";
         private string m_street = "";
@@ -447,6 +447,8 @@ namespace ZentralAudiometer.Core {
                 Fax = Fax,
                 Housenumber = Housenumber,
                 Mail = Mail,
+                Distributor = Distributor,
+                MailComment = MailComment,
                 Name = Name,
                 Organization = Organization,
                 Phone = Phone,

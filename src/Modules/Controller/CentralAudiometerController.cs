@@ -577,7 +577,7 @@ namespace ZentralAudiometer.Core
         {
             Auxiliary.logprintLine(_logLevel, "Controller::startAudioTest() 000" );
 
-            if (IsTestRunning == true && IsAudioTestRunning == true)
+            if (IsTestRunning == true || IsAudioTestRunning == true)
             {
                 Auxiliary.logprintLine(_logLevel, "Controller::startAudioTest() 010" );
                 return;

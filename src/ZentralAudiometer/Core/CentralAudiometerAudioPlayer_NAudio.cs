@@ -16,9 +16,9 @@ namespace ZentralAudiometer.Core
     internal class CentralAudiometerAudioPlayer_NAudio : CentralAudiometerAudioPlayer, IDisposable
     {
         static private AudioOutputType audioType = AudioOutputType.Wasapi;
-        static private double _initialVolume = 100.0;
-        static private double _initialVolumeL = 100.0;
-        static private double _initialVolumeR = 100.0;
+        private double _initialVolume = 100.0;
+        private double _initialVolumeL = 100.0;
+        private double _initialVolumeR = 100.0;
         static private NAudio.CoreAudioApi.MMDevice _device = null;
 
         private IWavePlayer waveOut;
@@ -72,10 +72,6 @@ namespace ZentralAudiometer.Core
             Auxiliary.logprintLine(11, "~CentralAudiometerAudioPlayer_NAudio 011 : set initialVolume L = " + _initialVolumeL);
             Auxiliary.logprintLine(11, "~CentralAudiometerAudioPlayer_NAudio 012 : set initialVolume R = " + _initialVolumeR);
 
-            setVolumeScalar(_initialVolume);
-            setVolumeScalarLeft(_initialVolumeL);
-            setVolumeScalarRight(_initialVolumeR);
-
             Dispose();
             Auxiliary.logprintLine(11, "~CentralAudiometerAudioPlayer_NAudio 999");
         }
@@ -94,7 +90,12 @@ namespace ZentralAudiometer.Core
         {
             Auxiliary.logprintLine(11, "~CentralAudiometerAudioPlayer_NAudio.Dispose 000");
 
+            setVolumeScalar(_initialVolume);
+            setVolumeScalarLeft(_initialVolumeL);
+            setVolumeScalarRight(_initialVolumeR);
+
             CloseWaveOut();
+            GC.SuppressFinalize(this);
 
             Auxiliary.logprintLine(11, "~CentralAudiometerAudioPlayer_NAudio.Dispose 999");
         }
@@ -438,7 +439,7 @@ namespace ZentralAudiometer.Core
 
             if (_device.AudioEndpointVolume.Channels.Count >= 2)
             {
-                _device.AudioEndpointVolume.Channels[0].VolumeLevelScalar = (float)value;
+                _device.AudioEndpointVolume.Channels[0].VolumeLevel = (float)value;
             }
 
             Auxiliary.logprintLine(11, string.Format("CentralAudiometerAudioPlayer_NAudio.setVolumeDBLeft 999"));
@@ -467,7 +468,7 @@ namespace ZentralAudiometer.Core
 
             if (_device.AudioEndpointVolume.Channels.Count >= 2)
             {
-                _device.AudioEndpointVolume.Channels[1].VolumeLevelScalar = (float)value;
+                _device.AudioEndpointVolume.Channels[1].VolumeLevel = (float)value;
             }
 
             Auxiliary.logprintLine(11, string.Format("CentralAudiometerAudioPlayer_NAudio.setVolumeDBRight 999"));

@@ -9,7 +9,7 @@ namespace ZentralAudiometer.Core
     /// <summary>
     /// A client in a Central Audiometer Test
     /// </summary>
-    public class Client
+    public class Client : System.ComponentModel.INotifyPropertyChanged
     {
         // The following three attributes are used to decide if two Client objects are equal.
         // Other attributes are used, too, but only those three form the equality criterion.
@@ -322,7 +322,7 @@ namespace ZentralAudiometer.Core
         {
             this.Firstname = "";
             this.Lastname = "";
-            this.Birthday = new DateTime(1970, 1, 1);
+            this.Birthday = InvalidDateTime;
             this.Gender = GenderType.Unknown;
             this.City = "";
             this.ZipCode = "";

@@ -44,7 +44,7 @@ namespace ZentralAudiometer
         WorkerProgressWindow m_workerProgressWindow = null;
         BackgroundWorker m_backgroundWorker = null;
         AutoResetEvent m_resetEvent = null;
-        volatile bool m_isClientListLoaded = false;   //ie. client list was loaded (threadsafe)
+        volatile bool m_isClientListLoaded = false;   //ie. client list was loaded, or its import failed (threadsafe)
         volatile bool m_doOpenSettingsWindow = false; //ie. open settings window (threadsafe)
         volatile bool m_arePicturesLoaded = false;    //ie. pictures are loaded (threadsafe)
         String _exportErrorMessage;                   //ie. save error of exporting report, null if no error (threadsafe)
@@ -758,6 +758,10 @@ namespace ZentralAudiometer
                 {
                     m_arePicturesLoaded = true;
                 }
+            }
+            else
+            {
+                m_arePicturesLoaded = true;
             }
         }
 
@@ -1605,6 +1609,11 @@ namespace ZentralAudiometer
                 m_workerProgressWindow.worker_RunWorkerCompleted(sender, ea);
             }
             App.stopWaitCursor();
+            if (ea.Error != null)
+            {
+                Auxiliary.logprintLine(1, "runWorkerCompleted_ControllerImportBelreriaData: " + ea.Error.Message);
+                m_isClientListLoaded = true;
+            }
             App.DoWaitForBelreriaInit = false;
             guiSettings();
             if (m_doOpenClientDataWindow)
@@ -1738,7 +1747,7 @@ namespace ZentralAudiometer
             Properties.Settings.Default.TraceLogExportDirectory = Path.GetDirectoryName(fileName);
             Properties.Settings.Default.Save();
 
-            System.IO.File.Copy((App.WorkingDirectory + "\\tracelog.txt"), fileName);
+            System.IO.File.Copy((App.WorkingDirectory + "\\tracelog.txt"), fileName, true);
 
             System.Windows.MessageBox.Show(Properties.Resources.S00053);
         }

@@ -53,6 +53,7 @@ namespace ZentralAudiometer.GUI
             dt.Interval = TimeSpan.FromSeconds(1);
             dt.Tick += new EventHandler(timer_Tick);
             dt.Start();
+            Closed += delegate { dt.Stop(); };
         }
 
         void timer_Tick(object sender, EventArgs e)
@@ -84,7 +85,7 @@ namespace ZentralAudiometer.GUI
 
                 for (int i = 0; i < sources.Length; i++)
                 {
-                    if (sources[i].Name.Substring(13) == m_OutputDeviceName)
+                    if (sources[i].Name.Length >= 13 && sources[i].Name.Substring(13) == m_OutputDeviceName)
                     {
                         source = sources[i];
                     }

@@ -303,28 +303,30 @@ namespace ZentralAudiometer.GUI
 
             Settings.Default.TraceLogExportDirectory = System.IO.Path.GetDirectoryName(filename);
             Settings.Default.Save();
-            using (ZipArchive archive = ZipFile.Open(filename, ZipArchiveMode.Create))
+            using (ZipArchive archive = new ZipArchive(System.IO.File.Create(filename), ZipArchiveMode.Create))
             {
                 // tracelog.txt kopieren
-                var newName = System.IO.Path.GetDirectoryName(filename) + "\\tracelog.txt";
+                var newName = System.IO.Path.GetTempFileName();
                 System.IO.File.Delete(newName);
                 System.IO.File.Copy(App.WorkingDirectory + "\\tracelog.txt", newName);
                 {
                     var me = newName;
-                    archive.CreateEntryFromFile(me, System.IO.Path.GetFileName(me), CompressionLevel.Optimal);
+                    archive.CreateEntryFromFile(me, "tracelog.txt", CompressionLevel.Optimal);
                 }
 
                 // system_err, system_out
                 {
                     var directory = Auxiliary.GetRegistryValue("Software\\Normefen\\Belreria\\CurrentVersion", "ErrorLogDirectory");
                     var me = directory + "\\system_err.log";
-                    archive.CreateEntryFromFile(me, System.IO.Path.GetFileName(me), CompressionLevel.Optimal);
+                    if (System.IO.File.Exists(me))
+                        archive.CreateEntryFromFile(me, System.IO.Path.GetFileName(me), CompressionLevel.Optimal);
                     me = directory + "\\system_out.log";
-                    archive.CreateEntryFromFile(me, System.IO.Path.GetFileName(me), CompressionLevel.Optimal);
+                    if (System.IO.File.Exists(me))
+                        archive.CreateEntryFromFile(me, System.IO.Path.GetFileName(me), CompressionLevel.Optimal);
                 }
 
                 // audiometer service files
-                var files = System.IO.Directory.GetFiles(BelreriaDemand.ServiceDirectory);
+                var files = System.IO.Directory.Exists(BelreriaDemand.ServiceDirectory) ? System.IO.Directory.GetFiles(BelreriaDemand.ServiceDirectory) : new string[0];
                 foreach (var item in files) {
                     archive.CreateEntryFromFile(item, System.IO.Path.GetFileName(item), CompressionLevel.Optimal);
                 }
