@@ -6,7 +6,7 @@ using ZentralAudiometer.Core;
 namespace ZentralAudiometer.GUI
 {
     /// <summary>
-    /// Interaction logic for licensedialog.xaml
+    /// Interaction logic for LicenseDialog.xaml
     /// </summary>
     public partial class LicenseDialog : Window
     {

@@ -11,7 +11,7 @@ using ZentralAudiometer.Core;
 namespace ZentralAudiometer.GUI
 {
     /// <summary>
-    /// Interaction logic for licensesendmaildialog.xaml
+    /// Interaction logic for LicenseSendMailDialog.xaml
     /// </summary>
     public partial class LicenseSendMailDialog : Window
     {
