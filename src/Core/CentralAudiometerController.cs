@@ -899,7 +899,7 @@ namespace ZentralAudiometer.Core
                 stopAudioTest();
 
             if (m_step != StepType.Analysis)    
-                Step = (StepType)m_step + 1;
+                Step = m_step + 1;
             else
                 if (m_step == StepType.Analysis)
             {
@@ -929,7 +929,7 @@ namespace ZentralAudiometer.Core
                 stopAudioTest();
 
             if (m_step != StepType.Instruction)
-                Step = (StepType)m_step - 1;
+                Step = m_step - 1;
 
             if (IsTestOrderAuditiv)
                 chooseTestOrderAuditiv();
@@ -1041,9 +1041,7 @@ namespace ZentralAudiometer.Core
 
         private string getExportFileName()
         {
-            string strFileName = CurrentClient.Lastname + "_" + CurrentClient.Firstname + "_" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss" );
-
-            return strFileName;
+            return CurrentClient.Lastname + "_" + CurrentClient.Firstname + "_" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss" );
         }
 
         /**********************************************
@@ -1087,29 +1085,29 @@ namespace ZentralAudiometer.Core
           **********************************************/
         private int exportData(string fullFilePath)
         {
-            BelreriaDemand ocmLowLevel = new BelreriaDemand();
+            BelreriaDemand demand = new BelreriaDemand();
 
-            string strCommand;
+            string xmlFile;
 
             // wenn Sequenz, dann nur MittelTest
             if( m_testSequence.IsEmpty == false )
             {
-                strCommand = m_testSequence.exportData(fullFilePath, CurrentClient);
-                ocmLowLevel.addCommand_Import( strCommand); 
+                xmlFile = m_testSequence.exportData(fullFilePath, CurrentClient);
+                demand.addCommand_Import( xmlFile); 
             }
 
             // ONS-Test
             if (m_testOrderAuditiv.IsEmpty == false)
             {
-                strCommand = m_testOrderAuditiv.exportData(fullFilePath, CurrentClient);
-                ocmLowLevel.addCommand_Import( strCommand); 
+                xmlFile = m_testOrderAuditiv.exportData(fullFilePath, CurrentClient);
+                demand.addCommand_Import( xmlFile); 
             }
 
             // NPS-Test
             if (m_testPitch.IsEmpty == false)
             {
-                strCommand = m_testPitch.exportData(fullFilePath, CurrentClient);
-                ocmLowLevel.addCommand_Import(strCommand); 
+                xmlFile = m_testPitch.exportData(fullFilePath, CurrentClient);
+                demand.addCommand_Import(xmlFile); 
             }
 
             // die soll im selben Verzeichnis wie das XML abgelegt werden
@@ -1118,10 +1116,10 @@ namespace ZentralAudiometer.Core
 
             // Audiometrie-Report
             fileName += ".doc";
-            ocmLowLevel.addCommand_CreateAutoReportAndExport(CurrentClient, "F073",ZentralAudiometer.Properties.Settings.Default.ReportTemplateID, fileName );
+            demand.addCommand_CreateAutoReportAndExport(CurrentClient, "F073",ZentralAudiometer.Properties.Settings.Default.ReportTemplateID, fileName );
 
             // execute
-            ocmLowLevel.execute();
+            demand.execute();
 
             // Dokument im Word zeigen
             try
@@ -1282,7 +1280,7 @@ namespace ZentralAudiometer.Core
             }
 
             bool bExecuteNeccessary = false;
-            var ocmLowLevel = new BelreriaDemand();
+            var demand = new BelreriaDemand();
 
             if (bNewLogo || bNewSig)
             {
@@ -1293,7 +1291,7 @@ namespace ZentralAudiometer.Core
                     ZentralAudiometer.Properties.Settings.Default.LogoLeft = Settings.LogoLeft;
                     ZentralAudiometer.Properties.Settings.Default.LogoWidth = Settings.LogoWidth;
 
-                    ocmLowLevel.addCommand_ImportLogo(Settings);
+                    demand.addCommand_ImportLogo(Settings);
                     bExecuteNeccessary = true;
                 }
                 if (bNewSig)
@@ -1303,7 +1301,7 @@ namespace ZentralAudiometer.Core
                     ZentralAudiometer.Properties.Settings.Default.SignatureLeft = Settings.SignatureLeft;
                     ZentralAudiometer.Properties.Settings.Default.SignatureWidth = Settings.SignatureWidth;
 
-                    ocmLowLevel.addCommand_ImportSignature(Settings);
+                    demand.addCommand_ImportSignature(Settings);
                     bExecuteNeccessary = true;
                 }
 
@@ -1318,7 +1316,7 @@ namespace ZentralAudiometer.Core
                 ZentralAudiometer.Properties.Settings.Default.SalutationLetterFemale = Settings.SalutationLetterFemale;
                 ZentralAudiometer.Properties.Settings.Default.SalutationLetterChild = Settings.SalutationLetterChild;
 
-                ocmLowLevel.addCommand_ImportSalutation(Settings);
+                demand.addCommand_ImportSalutation(Settings);
                 bExecuteNeccessary = true;
             }
 
@@ -1328,7 +1326,7 @@ namespace ZentralAudiometer.Core
             }
 
             if (bExecuteNeccessary)
-                ocmLowLevel.execute();
+                demand.execute();
 
             ZentralAudiometer.Properties.Settings.Default.Save();
         }
@@ -1370,9 +1368,9 @@ namespace ZentralAudiometer.Core
         {
             string exportFileName = this.getExportDirectory() + @"\" + "picture" + tag + ".txt";
 
-            var ocmLowLevel = new BelreriaDemand();
-            ocmLowLevel.addCommand_ExportPicture(tag, getExportDirectory(), exportFileName);
-            ocmLowLevel.execute();
+            var demand = new BelreriaDemand();
+            demand.addCommand_ExportPicture(tag, getExportDirectory(), exportFileName);
+            demand.execute();
 
             var reader = new StreamReader(exportFileName, Encoding.UTF8);
             string line = "";
