@@ -476,12 +476,12 @@ namespace ZentralAudiometer
         private void analysisTextSettings()
         {
             this.txtHeader.Text = Properties.Resources.S00048;
-            Client m_client = Controller.CurrentClient;
+            Client client = Controller.CurrentClient;
             string personalData = Properties.Resources.S00049;
-            if (!m_client.IsEmpty)
+            if (!client.IsEmpty)
             {
                 string clientData = @"{0} {1}, {4}, " + Properties.Resources.S00135 + " {2}, " + Properties.Resources.S00136 + " {3}";
-                personalData = String.Format(clientData, m_client.Firstname, m_client.Lastname, m_client.Birthday.ToShortDateString(), m_client.Age, m_client.GenderString);
+                personalData = String.Format(clientData, client.Firstname, client.Lastname, client.Birthday.ToShortDateString(), client.Age, client.GenderString);
             }
             
             this.txtMain.Inlines.Add(new Run(Properties.Resources.S00050) { Foreground = new SolidColorBrush(ColorHeader), FontWeight = FontWeights.Bold });
@@ -730,7 +730,7 @@ namespace ZentralAudiometer
             if (settingsWindowResult.GetValueOrDefault() && settingsWindowResult.HasValue)
             {
                 // store settings
-                this.newWorkerThread(new Action<object, DoWorkEventArgs>(doWork_ControllerStoreNewSettings), new Action<object, RunWorkerCompletedEventArgs>(runWorkerCompleted_ControllerStoreNewSettings), Properties.Resources.S00163, Properties.Resources.S00164, settingsWindow.NewSettings);
+                this.newWorkerThread(doWork_ControllerStoreNewSettings, runWorkerCompleted_ControllerStoreNewSettings, Properties.Resources.S00163, Properties.Resources.S00164, settingsWindow.NewSettings);
                 // set visual settings
                 paintView.FontFamily = settingsWindow.VisualSettings.FontFamily;
                 paintView.FontSize = settingsWindow.VisualSettings.FontSize;
@@ -752,7 +752,7 @@ namespace ZentralAudiometer
                     //the logofiles don't exist or the registry entries that the mt-system needs are a new version as the corresponding entries in the ZTA-system.
                     //-> load pictures new (and because this is potentially timeconsuming use a thread)
                     m_arePicturesLoaded = false;
-                    newWorkerThread(new Action<object, DoWorkEventArgs>(doWork_ControllerUpdatePictureSettings), new Action<object, RunWorkerCompletedEventArgs>(runWorkerCompleted_ControllerUpdatePictureSettings), Properties.Resources.S00193, Properties.Resources.S00194);
+                    newWorkerThread(doWork_ControllerUpdatePictureSettings, runWorkerCompleted_ControllerUpdatePictureSettings, Properties.Resources.S00193, Properties.Resources.S00194);
                 }
                 else
                 {
@@ -1150,7 +1150,7 @@ namespace ZentralAudiometer
                     }
                     Controller.IsReportCreationRunning = true;
                     this.guiSettings();
-                    newWorkerThread(new Action<object, DoWorkEventArgs>(doWork_ControllerExport), new Action<object, RunWorkerCompletedEventArgs>(runWorkerCompleted_ControllerExport), ZentralAudiometer.Properties.Resources.S00175, ZentralAudiometer.Properties.Resources.S00176);
+                    newWorkerThread(doWork_ControllerExport, runWorkerCompleted_ControllerExport, ZentralAudiometer.Properties.Resources.S00175, ZentralAudiometer.Properties.Resources.S00176);
                 }
                 else
                 {
@@ -1551,8 +1551,7 @@ namespace ZentralAudiometer
             string exportFileName = m_controller.getExportDirectory() + @"\ClientList.txt";
             belreriaDemand.addCommand_ExportClientList(exportFileName);
             //salutation
-            string exportFileNameSalutation = null;
-            exportFileNameSalutation = m_controller.getExportDirectory() + @"\Salutation.txt";
+            string exportFileNameSalutation = m_controller.getExportDirectory() + @"\Salutation.txt";
             belreriaDemand.addCommand_ExportSalutation(exportFileNameSalutation);
             //execute
             belreriaDemand.execute();
@@ -1596,9 +1595,9 @@ namespace ZentralAudiometer
             {
                 Properties.Settings.Default.Save();
 
-                BelreriaDemand belreriaDemand2 = new BelreriaDemand();
-                belreriaDemand2.addCommand_ImportSalutation(newSettings);
-                belreriaDemand2.execute();
+                BelreriaDemand salutationDemand = new BelreriaDemand();
+                salutationDemand.addCommand_ImportSalutation(newSettings);
+                salutationDemand.execute();
             }
         }
 
