@@ -161,8 +161,7 @@ namespace ZentralAudiometer.GUI
             ofd.FilterIndex = 0;
             
             if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-                string path = ofd.FileName;
-                path = setImage(path, ctlImg, ctlPath);
+                setImage(ofd.FileName, ctlImg, ctlPath);
             }
         }
 
@@ -306,23 +305,20 @@ namespace ZentralAudiometer.GUI
             using (ZipArchive archive = new ZipArchive(System.IO.File.Create(filename), ZipArchiveMode.Create))
             {
                 // tracelog.txt kopieren
-                var newName = System.IO.Path.GetTempFileName();
-                System.IO.File.Delete(newName);
-                System.IO.File.Copy(App.WorkingDirectory + "\\tracelog.txt", newName);
-                {
-                    var me = newName;
-                    archive.CreateEntryFromFile(me, "tracelog.txt", CompressionLevel.Optimal);
-                }
+                var traceLogCopy = System.IO.Path.GetTempFileName();
+                System.IO.File.Delete(traceLogCopy);
+                System.IO.File.Copy(App.WorkingDirectory + "\\tracelog.txt", traceLogCopy);
+                archive.CreateEntryFromFile(traceLogCopy, "tracelog.txt", CompressionLevel.Optimal);
 
                 // system_err, system_out
                 {
                     var directory = Auxiliary.GetRegistryValue("Software\\Normefen\\Belreria\\CurrentVersion", "ErrorLogDirectory");
-                    var me = directory + "\\system_err.log";
-                    if (System.IO.File.Exists(me))
-                        archive.CreateEntryFromFile(me, System.IO.Path.GetFileName(me), CompressionLevel.Optimal);
-                    me = directory + "\\system_out.log";
-                    if (System.IO.File.Exists(me))
-                        archive.CreateEntryFromFile(me, System.IO.Path.GetFileName(me), CompressionLevel.Optimal);
+                    var logFile = directory + "\\system_err.log";
+                    if (System.IO.File.Exists(logFile))
+                        archive.CreateEntryFromFile(logFile, System.IO.Path.GetFileName(logFile), CompressionLevel.Optimal);
+                    logFile = directory + "\\system_out.log";
+                    if (System.IO.File.Exists(logFile))
+                        archive.CreateEntryFromFile(logFile, System.IO.Path.GetFileName(logFile), CompressionLevel.Optimal);
                 }
 
                 // audiometer service files
@@ -332,7 +328,7 @@ namespace ZentralAudiometer.GUI
                 }
 
                 // tracelog.txt kopieren zurückrollen
-                System.IO.File.Delete(newName);
+                System.IO.File.Delete(traceLogCopy);
             }
             System.Windows.MessageBox.Show(Properties.Resources.S_ErrorLogCopy);
         }
