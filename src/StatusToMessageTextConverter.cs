@@ -12,7 +12,7 @@ namespace ZentralAudiometer
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            switch ((ZentralAudiometer.Core.CentralAudiometerTest.StatusType)value)
+            switch ((StatusType)value)
             {
                 case StatusType.Canceled:
                     return Resources.S00058;

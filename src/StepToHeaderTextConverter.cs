@@ -12,7 +12,7 @@ namespace ZentralAudiometer
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            switch ((ZentralAudiometer.Core.CentralAudiometerController.StepType)value)
+            switch ((StepType)value)
             {
                 case StepType.None:
                     return "";

@@ -713,8 +713,6 @@ namespace ZentralAudiometer.Core
 
         private void OnPlaybackStopped(object sender, StoppedEventArgs e)
         {
-            Exception ex = e.Exception;
-
             // 再生終了時に戻る
             if (this.audioFileReader != null)
             {

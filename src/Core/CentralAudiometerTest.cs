@@ -405,7 +405,7 @@ namespace ZentralAudiometer.Core
             }
         }
 
-        // l'upme des medux affichera differemment le mot de félicitation :
+        // selon la valeur ISI atteinte, usePraise() choisit le mot de félicitation :
 	    // 0 = pas de félicitation
 	    // 1 = GOOD JOB!!!
 	    // 2 = Great!!!!
