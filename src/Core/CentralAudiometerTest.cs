@@ -874,22 +874,22 @@ namespace ZentralAudiometer.Core
         public string exportData(string fullFilePath, Client client)
         {
 
-            String test = "";
+            String suffix = "";
             switch (m_testType)
             {
                 case TestType.OrderAuditiv:
-                    test = "_BrainA10"; // "Order";
+                    suffix = "_BrainA10"; // "Order";
                     break;
                 case TestType.Pitch:
-                    test = "_Sound10"; // "Pitch";
+                    suffix = "_Sound10"; // "Pitch";
                     break;
                 case TestType.Sequence:
-                    test = "_Trio10"; // "Sequence";
+                    suffix = "_Trio10"; // "Sequence";
                     break;
             }
 
             int ind = fullFilePath.LastIndexOf(".");
-            fullFilePath = fullFilePath.Insert(ind, test);
+            fullFilePath = fullFilePath.Insert(ind, suffix);
 
             XMLWriter xmlWrite = new XMLWriter();
             xmlWrite.createResultFile(fullFilePath, m_testType, m_setup, client, m_results);
